@@ -1,0 +1,6 @@
+namespace evvetra
+{
+    internal partial class Program
+    {
+    }
+}
