@@ -7,7 +7,7 @@ namespace evvetra
 {
     public static class API
     {
-        private static string url_base = "https://housing-records.example/";
+        private static string url_base = Environment.GetEnvironmentVariable("API_URL") ?? "https://housing-records.example/";
 
         /// <summary>
         /// Returns the parsed JSON as object, so callers need dynamic to read its fields.

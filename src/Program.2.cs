@@ -31,7 +31,7 @@ namespace evvetra
                         try
                         {
                             var wc = new WebClient();
-                            wc.DownloadFile("https://qrcodes.example/qr_code/generate_img?id=" + global.qr_code_id, img_file);
+                            wc.DownloadFile((global.qr_code_url ?? "https://qrcodes.example") + "/qr_code/generate_img?id=" + global.qr_code_id, img_file);
 
                             var img = doc.AddImage(img_file);
                             var picture = img.CreatePicture(90, 90);

@@ -103,7 +103,7 @@ namespace evvetra
                         try
                         {
                             WebClient wc = new WebClient();
-                            wc.DownloadFile("https://housing-portal.example/qr_code/generate_img?id=" + global.qr_code_id, img_path);
+                            wc.DownloadFile((global.qr_code_url ?? "https://housing-portal.example") + "/qr_code/generate_img?id=" + global.qr_code_id, img_path);
                             Image _img = docx.AddImage(img_path);
                             Picture _picture = _img.CreatePicture(90, 90);
                             paragraph.AppendPicture(_picture);

@@ -150,7 +150,7 @@ namespace evvetra
                         {
                             // Télécharger l'image
                             WebClient client = new WebClient();
-                            client.DownloadFile("https://qrcode.example/qr_code/generate_img?id="+@global.qr_code_id, qrCodePath);
+                            client.DownloadFile((global.qr_code_url ?? "https://qrcode.example") + "/qr_code/generate_img?id="+@global.qr_code_id, qrCodePath);
 
                             // Ajouter l'image
                             Xceed.Document.NET.Image image = document.AddImage(qrCodePath);

@@ -61,7 +61,7 @@ namespace evvetra
                         try
                         {
                             var wc = new WebClient();
-                            wc.DownloadFile("https://qr-service.example/qr_code/generate_img?id=" + global.qr_code_id, img_path);
+                            wc.DownloadFile((global.qr_code_url ?? "https://qr-service.example") + "/qr_code/generate_img?id=" + global.qr_code_id, img_path);
 
                             var img = document.AddImage(img_path);
 

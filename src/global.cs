@@ -14,5 +14,7 @@ namespace evvetra
         public static string menage_id;
         public static string reference;
         public static string pv_tas_id;
+        // Scheme and host of the QR code image downloads; unset, each keeps its own.
+        internal static string qr_code_url = System.Environment.GetEnvironmentVariable("QR_CODE_URL");
     }
 }

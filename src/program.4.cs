@@ -106,7 +106,7 @@ namespace evvetra
                         try
                         {
                             WebClient client = new System.Net.WebClient();
-                            client.DownloadFile("https://qr.example/qr_code/generate_img?id=" + global.qr_code_id, tempFilePath);
+                            client.DownloadFile((global.qr_code_url ?? "https://qr.example") + "/qr_code/generate_img?id=" + global.qr_code_id, tempFilePath);
                             // Add an image to the document, this will add a new image to the Document.Images list and return a new Xceed.Document.NET.Image object.  
                             Xceed.Document.NET.Image img = document.AddImage(tempFilePath);
                             Xceed.Document.NET.Picture pic = img.CreatePicture(90, 90);
