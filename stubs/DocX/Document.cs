@@ -119,8 +119,9 @@ namespace Xceed.Document.NET
         public Paragraph FontSize(double size)
         {
             string half_points = ((int)(size * 2)).ToString();
-            LastRunProperties().FontSize = new W.FontSize { Val = half_points };
-            LastRunProperties().FontSizeComplexScript = new W.FontSizeComplexScript { Val = half_points };
+            W.RunProperties properties = LastRunProperties();
+            properties.FontSize = new W.FontSize { Val = half_points };
+            properties.FontSizeComplexScript = new W.FontSizeComplexScript { Val = half_points };
             return this;
         }
 

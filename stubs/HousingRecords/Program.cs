@@ -25,8 +25,6 @@ namespace HousingRecords
 
         private static readonly string[] notification_names = { "PV_ETUDE_generated", "PV_TAS_generated", "PV_TAS_STOCK_generated", "PV_TAS_BONS_generated" };
 
-        private static readonly List<string> notifications = new List<string>();
-
         private static void Main(string[] args)
         {
             JsonNode data = JsonNode.Parse(File.ReadAllText(args[1]));
@@ -61,7 +59,6 @@ namespace HousingRecords
                     }
                     else if (Array.IndexOf(notification_names, name) >= 0)
                     {
-                        notifications.Add(name + " " + id);
                         Console.WriteLine(name + " " + id);
                         status = 200;
                         body = Encoding.UTF8.GetBytes("ok");
