@@ -94,6 +94,7 @@ namespace evvetra
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url_base + "travaux_commissions/PV_ETUDE_generated?id=" + id);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            response.Close();
         }
 
         public static void PV_TAS_STOCK_generated(string id)
@@ -102,6 +103,7 @@ namespace evvetra
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url_base + "travaux_commissions/PV_TAS_STOCK_generated?id=" + id);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            response.Close();
         }
 
         public static void PV_TAS_generated(string id)
@@ -110,6 +112,7 @@ namespace evvetra
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url_base + "travaux_commissions/PV_TAS_generated?id=" + id);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            response.Close();
         }
 
         public static void PV_TAS_BONS_generated(string id)
@@ -118,6 +121,7 @@ namespace evvetra
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url_base + "travaux_commissions/PV_TAS_BONS_generated?id=" + id);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            response.Close();
         }
 
         #endregion
