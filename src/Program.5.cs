@@ -122,7 +122,12 @@ namespace evvetra
                 {
                     // Each page is filled from a fresh copy of the template and then appended in
                     // order.
-                    doc.InsertDocument(DocX.Load(generate_PV_TAS_STOCK_page(t)), true, false, MergingMode.Both);
+                    string page_file = generate_PV_TAS_STOCK_page(t);
+                    using (DocX page_docx = DocX.Load(page_file))
+                    {
+                        doc.InsertDocument(page_docx, true, false, MergingMode.Both);
+                    }
+                    File.Delete(page_file);
                 }
 
                 doc.MarginBottom = 14;

@@ -51,7 +51,12 @@ namespace evvetra
             {
                 for (int i = 1; i < dossier_occ.Count; i++)
                 {
-                    doc.InsertDocument(DocX.Load(generate_PV_TAS_BON_page(api_result, dossier_occ[i])), true, false);
+                    string page_file = generate_PV_TAS_BON_page(api_result, dossier_occ[i]);
+                    using (DocX page_docx = DocX.Load(page_file))
+                    {
+                        doc.InsertDocument(page_docx, true, false);
+                    }
+                    File.Delete(page_file);
                 }
 
                 doc.Save();
