@@ -58,7 +58,7 @@ namespace evvetra
                 {
                     // Only the last head's situation survives this loop. With no heads it stays
                     // empty, so the Arabic lookup falls back to "غير معروف".
-                    familial_situ = (string)chef_menage.situation;
+                    familial_situ = (string)chef_menage.situation ?? "";
                     noms += (string)chef_menage.chef_menage_prenom + " " + (string)chef_menage.chef_menage_nom + "\n";
                 }
                 if (noms.Length > 0)

@@ -57,7 +57,7 @@ namespace evvetra
                     paragraph2.Append((String)dossier.chef_menage.chef_menage_cin).FontSize(10).Font("Calibri");
 
                     // ETAT CIVIL
-                    String etatCivil = (String)dossier.chef_menage.situation; // Récupère le texte original
+                    String etatCivil = (String)dossier.chef_menage.situation ?? ""; // Récupère le texte original
                     // Keys match exactly, including case and accents; any other value gets the
                     // fallback label.
                     Dictionary<String, String> traductions = new Dictionary<String, String>

@@ -61,7 +61,8 @@ namespace evvetra.Tests
         {
             string pdf = Output.Generated("43", "AT-001.pdf");
             string text = Job(pdf, "document=ATTESTATION_ATTRIBUTION", "menage_id=1", "reference=AT-001", "qr_code_id=43");
-            AssertContainsAll(text, "AT-001", "Hay Hassani", "Douar Lahjar", "PVTAS-2024-031", "BK123456\nBE789012", "Residence Al Amal", "Casablanca", "B7", "TF-4521/21", "الطابق الثالث");
+            // The last head, whose situation is read, has none, so it reads "unknown".
+            AssertContainsAll(text, "AT-001", "Hay Hassani", "Douar Lahjar", "PVTAS-2024-031", "BK123456\nBE789012", "Residence Al Amal", "Casablanca", "B7", "TF-4521/21", "الطابق الثالث", "غير معروف");
             Assert.Equal(1, Output.Images(pdf));
         }
 
@@ -71,7 +72,7 @@ namespace evvetra.Tests
             string pdf = Output.Generated("7", "PVE-2024-007.pdf");
             string text = Job(pdf, "document=PV_ETUDE", "pv_etude_id=7", "qr_code_id=44");
             AssertContainsAll(Output.Text(pdf, 1), "PVE-2024-007", "Youssef El Idrissi", "BH334455", "Khadija Tazi", "BH667788", "Douar Sekouila", "Abdelkader Berrada");
-            // A situation outside the table reads "unknown"; a decision outside the three writes nothing.
+            // A head with no situation reads "unknown"; a decision outside the three writes nothing.
             AssertContainsAll(text, "غير معروف", "بالموافقة", "بالرفض");
             Assert.DoesNotContain("بالتأجيل", text);
             Assert.Contains("العلمي", Output.Text(pdf, 2));
@@ -85,7 +86,7 @@ namespace evvetra.Tests
             string pdf = Output.Generated("3", "PVTAS-2024-003.pdf");
             string text = Job(pdf, "document=PV_TAS", "pv_tas_id=3", "qr_code_id=45");
             // The narrow columns wrap, so single words are looked for.
-            AssertContainsAll(text, "PVTAS-2024-003", "Amrani", "BE112233", "Kettani", "Essalam", "6102/33", "الثاني", "Lahlou", "الصقلي");
+            AssertContainsAll(text, "PVTAS-2024-003", "Amrani", "BE112233", "Kettani", "Essalam", "6102/33", "الثاني", "Lahlou", "الصقلي", "معروف");
             Assert.Equal(1, Output.Images(pdf));
             Assert.True(service.Notified("PV_TAS_generated 3"));
         }
