@@ -30,7 +30,7 @@ namespace evvetra
 
                         try
                         {
-                            var wc = new WebClient();
+                            using var wc = new WebClient();
                             wc.DownloadFile((global.qr_code_url ?? "https://qrcodes.example") + "/qr_code/generate_img?id=" + global.qr_code_id, img_file);
 
                             var img = doc.AddImage(img_file);
@@ -38,12 +38,12 @@ namespace evvetra
 
                             p.AppendPicture(picture);
 
-                            // The marker is cleared only after the picture is added, so a failed
-                            // download leaves it in the footer.
+                            // The marker is cleared only after the picture is added; a failed
+                            // download stops the job before the document is saved.
                             p.ReplaceText("[qr_code_img]", "");
 
                         }
-                        catch { }
+                        finally { File.Delete(img_file); }
 
                     }
                 }

@@ -102,14 +102,14 @@ namespace evvetra
                         string img_path = temp.GetTempFileName();
                         try
                         {
-                            WebClient wc = new WebClient();
+                            using WebClient wc = new WebClient();
                             wc.DownloadFile((global.qr_code_url ?? "https://housing-portal.example") + "/qr_code/generate_img?id=" + global.qr_code_id, img_path);
                             Image _img = docx.AddImage(img_path);
                             Picture _picture = _img.CreatePicture(90, 90);
                             paragraph.AppendPicture(_picture);
                             paragraph.ReplaceText("[qr_code_img]", "", false, RegexOptions.None, null, null, MatchFormattingOptions.SubsetMatch, true, false, true);
                         }
-                        catch { }
+                        finally { File.Delete(img_path); }
                     }
                 }
 

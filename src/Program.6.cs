@@ -149,7 +149,7 @@ namespace evvetra
                         try
                         {
                             // Télécharger l'image
-                            WebClient client = new WebClient();
+                            using WebClient client = new WebClient();
                             client.DownloadFile((global.qr_code_url ?? "https://qrcode.example") + "/qr_code/generate_img?id="+@global.qr_code_id, qrCodePath);
 
                             // Ajouter l'image
@@ -163,9 +163,9 @@ namespace evvetra
                             paragraph.ReplaceText("[qr_code_img]", "", false, RegexOptions.None, null, null, MatchFormattingOptions.SubsetMatch);
 
                         }
-                        catch
+                        finally
                         {
-                            
+                            File.Delete(qrCodePath);
                         }
                     }
                 }

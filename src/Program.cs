@@ -60,7 +60,7 @@ namespace evvetra
                         string img_path = temp.GetTempFileName();
                         try
                         {
-                            var wc = new WebClient();
+                            using var wc = new WebClient();
                             wc.DownloadFile((global.qr_code_url ?? "https://qr-service.example") + "/qr_code/generate_img?id=" + global.qr_code_id, img_path);
 
                             var img = document.AddImage(img_path);
@@ -71,9 +71,9 @@ namespace evvetra
                             // The placeholder is cleared only after the picture is appended to the
                             // same paragraph.
                             para.ReplaceText("[qr_code_img]", "");
-                        } catch
+                        } finally
                         {
-
+                            File.Delete(img_path);
                         }
                     }
                 }

@@ -96,8 +96,7 @@ namespace evvetra
                 // InsertTable(1, 3) creates one empty row before any InsertRow call, so it is
                 // dropped once the members are placed.
                 table2.RemoveRow(0);
-                // If the download or insertion throws, nothing is appended and the placeholder
-                // text stays in the paragraph.
+                // If the download or insertion throws, the job stops before the document is saved.
                 foreach (Paragraph p in document.Paragraphs)
                 {
                     if (p.Text.Contains("[qr_code_img]"))
@@ -105,7 +104,7 @@ namespace evvetra
                         string tempFilePath = temp.GetTempFileName();
                         try
                         {
-                            WebClient client = new System.Net.WebClient();
+                            using WebClient client = new System.Net.WebClient();
                             client.DownloadFile((global.qr_code_url ?? "https://qr.example") + "/qr_code/generate_img?id=" + global.qr_code_id, tempFilePath);
                             // Add an image to the document, this will add a new image to the Document.Images list and return a new Xceed.Document.NET.Image object.  
                             Xceed.Document.NET.Image img = document.AddImage(tempFilePath);
@@ -116,7 +115,7 @@ namespace evvetra
                             // remove placeholder
                             p.ReplaceText("[qr_code_img]", "", false, RegexOptions.None, null, null, MatchFormattingOptions.SubsetMatch, true, false, true);
                         }
-                        catch { }
+                        finally { File.Delete(tempFilePath); }
                     }
                 }
                 document.Save("");
