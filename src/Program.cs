@@ -1,110 +1,61 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Reflection;
-using Xceed.Words.NET;
 
 namespace evvetra
 {
-    partial class Program
+    internal partial class Program
     {
-        static void generate_AUTORISATION_VERSEMENT()
+        /// <summary>
+        /// Each argument name=value sets the global field of that name; global.document picks the
+        /// job. The four PV documents are reported to the service once written.
+        /// </summary>
+        public static int Main(string[] args)
         {
-            string myPath = temp.GetTempFileName() + ".docx";
-            File.WriteAllBytes(myPath, Properties.Resources.AUTORISATION_VERSEMENT);
+            temp.init();
 
-            Console.WriteLine("API : get_menage...");
-            dynamic api = API.get_menage(global.menage_id);
-            Console.WriteLine("API : get_menage : done ");
-
-            var date = DateTime.Now;
-            
-            using (DocX document = DocX.Load(myPath))
+            foreach (string arg in args)
             {
-                    document.ReplaceText("[num_auto_versement]", global.reference);
-                    document.ReplaceText("[date_auto_versement]", date.ToString("dd/MM/yyyy"));
-                    // Expiry is 15 days after the issue date, e.g. 01/03/2024 gives 16/03/2024.
-                    document.ReplaceText("[date_experation_versement]", date.AddDays(15).ToString("dd/MM/yyyy"));
-
-                    document.ReplaceText("[douar]", (string)api.douar.nom);
-
-
-                    string menageesChef = "";
-                    foreach (var menageschef  in  api.chefs_menage)
-                    {
-                        menageesChef += menageschef.chef_menage_cin + "\n";
-                    }
-                    // Drops the trailing newline, so two heads give "A\nB" rather than "A\nB\n";
-                    // with no heads the text stays empty.
-                    if(menageesChef.Length > 0) menageesChef = menageesChef.Substring(0, menageesChef.Length - 1);
-
-                    document.ReplaceText("[cin]", menageesChef);
-
-                    string nom = "";
-
-                    foreach (var menageschef in api.chefs_menage)
-                    {
-                        nom += menageschef.chef_menage_prenom + " " + menageschef.chef_menage_nom + "\n";
-                    }
-                    if (nom.Length > 0) nom = nom.Substring(0, nom.Length - 1);
-                    document.ReplaceText("[nom]", nom);
-
-                    document.ReplaceText("[banque_projet]", (string)api.projet.banque.banque);
-
-                    document.ReplaceText("[rib_banque_projet]", (string)api.projet.rib);
-
-                    foreach (var para in document.Paragraphs)
-                {
-                    if (para.Text.Contains("[qr_code_img]"))
-                    {
-                        string img_path = temp.GetTempFileName();
-                        try
-                        {
-                            using var wc = new WebClient();
-                            wc.DownloadFile((global.qr_code_url ?? "https://qr-service.example") + "/qr_code/generate_img?id=" + global.qr_code_id, img_path);
-
-                            var img = document.AddImage(img_path);
-
-                            var pic = img.CreatePicture(87, 81);
-                            para.AppendPicture(pic);
-
-                            // The placeholder is cleared only after the picture is appended to the
-                            // same paragraph.
-                            para.ReplaceText("[qr_code_img]", "");
-                        } finally
-                        {
-                            File.Delete(img_path);
-                        }
-                    }
-                }
-
-                    // Saves to the temp path before the using block ends; the file is moved only
-                    // afterwards.
-                    document.Save();
+                string[] pair = arg.Split(new[] { '=' }, 2);
+                FieldInfo field = typeof(global).GetField(pair[0]);
+                if (pair.Length != 2 || field == null) return usage();
+                field.SetValue(null, pair[1]);
             }
 
-
-
-
-            // From the executable's folder this climbs two levels, e.g. root/bin/Debug/app.exe
-            // leads to root/files/generated/<qr_code_id>.
-            var dirs = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            dirs = Path.GetDirectoryName(dirs);
-            dirs = Path.GetDirectoryName(dirs);
-            dirs = Path.Combine(dirs, "files", "generated", global.qr_code_id);
-
-            if (!Directory.Exists(dirs))
+            switch (global.document)
             {
-                Directory.CreateDirectory(dirs);
+                case "AUTORISATION_VERSEMENT": generate_AUTORISATION_VERSEMENT(); break;
+                case "PROJET_PV_AFFECTATION": generate_PROJET_PV_AFFECTATION(); break;
+                case "ATTESTATION_ATTRIBUTION": generate_ATTESTATION_ATTRIBUTION(); break;
+                case "PV_ETUDE": generate_PV_ETUDE(); API.PV_ETUDE_generated(global.pv_etude_id); break;
+                case "PV_TAS": generate_PV_TAS(); API.PV_TAS_generated(global.pv_tas_id); break;
+                case "PV_TAS_STOCK": generate_PV_TAS_STOCK(); API.PV_TAS_STOCK_generated(global.pv_tas_id); break;
+                case "PV_TAS_BONS": generate_PV_TAS_BONS(); API.PV_TAS_BONS_generated(global.pv_tas_id); break;
+                default: return usage();
+            }
+            return 0;
+        }
+
+        static int usage()
+        {
+            Console.WriteLine("usage: evvetra document=AUTORISATION_VERSEMENT|PROJET_PV_AFFECTATION|ATTESTATION_ATTRIBUTION|PV_ETUDE|PV_TAS|PV_TAS_STOCK|PV_TAS_BONS [qr_code_id=...] [pv_etude_id=...] [menage_id=...] [reference=...] [pv_tas_id=...]");
+            return 1;
+        }
+
+        /// <summary>
+        /// LibreOffice writes the PDF beside the .docx under the same name; the .docx is deleted
+        /// once the PDF is there when delete_docx is true.
+        /// </summary>
+        static void convertToPDF(string docx_path, bool delete_docx)
+        {
+            var start = new ProcessStartInfo("soffice", new[] { "--headless", "--convert-to", "pdf", "--outdir", Path.GetDirectoryName(docx_path), docx_path });
+            using (Process soffice = Process.Start(start))
+            {
+                soffice.WaitForExit();
             }
 
-            string file_path = Path.Combine(dirs, global.reference + ".docx");
-            // File.Move throws when the destination exists, so a rerun for the same reference
-            // deletes the earlier file first.
-            if (File.Exists(file_path)) File.Delete(file_path);
-            File.Move(myPath, file_path);
-
-            convertToPDF(file_path, true);
+            if (delete_docx && File.Exists(Path.ChangeExtension(docx_path, ".pdf"))) File.Delete(docx_path);
         }
     }
 }
