@@ -73,9 +73,9 @@ namespace evvetra
             {
                 string json = reader.ReadToEnd();
 
-                dynamic pv_etude = JsonConvert.DeserializeObject(json);
+                dynamic pv_tas = JsonConvert.DeserializeObject(json);
 
-                return pv_etude;
+                return pv_tas;
             }
         }
 

@@ -23,8 +23,8 @@ namespace evvetra
             dynamic menage = API.get_menage(global.menage_id);
             Console.WriteLine("API : get_menage : done ");
             DateTime date_jour = DateTime.Now;
-            CultureInfo arCA = new CultureInfo("ar-MA");
-            string monthName_AR = arCA.DateTimeFormat.GetMonthName(date_jour.Month);
+            CultureInfo arMA = new CultureInfo("ar-MA");
+            string monthName_AR = arMA.DateTimeFormat.GetMonthName(date_jour.Month);
             // The day is not zero-padded and is followed by the month name from ar-MA and the
             // four-digit year.
             string date_jour_ar = string.Format("{0} {1} {2}", date_jour.Day, monthName_AR, date_jour.Year);
@@ -120,23 +120,23 @@ namespace evvetra
             }
             // Three GetDirectoryName calls climb from the executable file to two folders above its
             // own. For example, X\bin\Debug\app.exe resolves to X.
-            string img_directoryPath = Assembly.GetExecutingAssembly().Location;
-            img_directoryPath = Path.GetDirectoryName(img_directoryPath);
-            img_directoryPath = Path.GetDirectoryName(img_directoryPath);
-            img_directoryPath = Path.GetDirectoryName(img_directoryPath);
-            img_directoryPath = Path.Combine(img_directoryPath, "files", "generated", global.qr_code_id);
-            if (!Directory.Exists(img_directoryPath))
+            string output_path = Assembly.GetExecutingAssembly().Location;
+            output_path = Path.GetDirectoryName(output_path);
+            output_path = Path.GetDirectoryName(output_path);
+            output_path = Path.GetDirectoryName(output_path);
+            output_path = Path.Combine(output_path, "files", "generated", global.qr_code_id);
+            if (!Directory.Exists(output_path))
             {
-                Directory.CreateDirectory(img_directoryPath);
+                Directory.CreateDirectory(output_path);
             }
-            img_directoryPath = Path.Combine(img_directoryPath, global.reference + ".docx");
+            output_path = Path.Combine(output_path, global.reference + ".docx");
             // File.Move throws when the target exists, so an earlier file for the same reference
             // is deleted first and the new one replaces it.
-            if (File.Exists(img_directoryPath))
-                File.Delete(img_directoryPath);
+            if (File.Exists(output_path))
+                File.Delete(output_path);
             // Moving instead of copying means the temporary .docx does not remain.
-            File.Move(path, img_directoryPath);
-            convertToPDF(img_directoryPath, true);
+            File.Move(path, output_path);
+            convertToPDF(output_path, true);
         }
     }
 }

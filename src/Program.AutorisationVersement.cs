@@ -14,7 +14,7 @@ namespace evvetra
             File.WriteAllBytes(myPath, Properties.Resources.AUTORISATION_VERSEMENT);
 
             Console.WriteLine("API : get_menage...");
-            dynamic api = API.get_menage(global.menage_id);
+            dynamic menage = API.get_menage(global.menage_id);
             Console.WriteLine("API : get_menage : done ");
 
             var date = DateTime.Now;
@@ -26,32 +26,32 @@ namespace evvetra
                     // Expiry is 15 days after the issue date, e.g. 01/03/2024 gives 16/03/2024.
                     document.ReplaceText("[date_experation_versement]", date.AddDays(15).ToString("dd/MM/yyyy"));
 
-                    document.ReplaceText("[douar]", (string)api.douar.nom);
+                    document.ReplaceText("[douar]", (string)menage.douar.nom);
 
 
-                    string menageesChef = "";
-                    foreach (var menageschef  in  api.chefs_menage)
+                    string cins = "";
+                    foreach (var chef_menage  in  menage.chefs_menage)
                     {
-                        menageesChef += menageschef.chef_menage_cin + "\n";
+                        cins += chef_menage.chef_menage_cin + "\n";
                     }
                     // Drops the trailing newline, so two heads give "A\nB" rather than "A\nB\n";
                     // with no heads the text stays empty.
-                    if(menageesChef.Length > 0) menageesChef = menageesChef.Substring(0, menageesChef.Length - 1);
+                    if(cins.Length > 0) cins = cins.Substring(0, cins.Length - 1);
 
-                    document.ReplaceText("[cin]", menageesChef);
+                    document.ReplaceText("[cin]", cins);
 
                     string nom = "";
 
-                    foreach (var menageschef in api.chefs_menage)
+                    foreach (var chef_menage in menage.chefs_menage)
                     {
-                        nom += menageschef.chef_menage_prenom + " " + menageschef.chef_menage_nom + "\n";
+                        nom += chef_menage.chef_menage_prenom + " " + chef_menage.chef_menage_nom + "\n";
                     }
                     if (nom.Length > 0) nom = nom.Substring(0, nom.Length - 1);
                     document.ReplaceText("[nom]", nom);
 
-                    document.ReplaceText("[banque_projet]", (string)api.projet.banque.banque);
+                    document.ReplaceText("[banque_projet]", (string)menage.projet.banque.banque);
 
-                    document.ReplaceText("[rib_banque_projet]", (string)api.projet.rib);
+                    document.ReplaceText("[rib_banque_projet]", (string)menage.projet.rib);
 
                     foreach (var para in document.Paragraphs)
                 {

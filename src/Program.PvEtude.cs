@@ -44,17 +44,17 @@ namespace evvetra
                     // Marital situations not in the map are written as the "unknown" label instead
                     // of throwing on the lookup.
                     r.Cells[3].Paragraphs[0].Append((new Dictionary<string, string> { { "Abandonné", "متخلى عها" }, { "Célibataire", "أعزب(ة)" }, { "Divorcé", "مطلق(ة)" }, { "Marié", "متزوج(ة)" }, { "Mère célibataire", "أم عازبة" }, { "ND", "غير محدد" }, { "Père célibataire", "أب أعزب" }, { "Veuf", "أرمل(ة)" } }).ContainsKey((string)dossier.chef_menage.situation ?? "") ? new Dictionary<string, string> { { "Abandonné", "متخلى عها" }, { "Célibataire", "أعزب(ة)" }, { "Divorcé", "مطلق(ة)" }, { "Marié", "متزوج(ة)" }, { "Mère célibataire", "أم عازبة" }, { "ND", "غير محدد" }, { "Père célibataire", "أب أعزب" }, { "Veuf", "أرمل(ة)" } }[(string)dossier.chef_menage.situation] : "غير معروف").FontSize(10D).Font("Calibri").Alignment = Alignment.right;
-                    string count_menage = "";
-                    string count_cin = "";
+                    string conjoints_noms = "";
+                    string conjoints_cins = "";
                     // Names and CINs are built in the same order, one bulleted line per spouse, so
                     // the two cells line up. A head with no spouses leaves both cells empty.
                     foreach (var conjoint in dossier.chef_menage.conjoints)
                     {
-                        count_menage += "• " + (string)conjoint.prenom + " " + (string)conjoint.nom + "\n";
-                        count_cin += "• " + (string)conjoint.cin + "\n";
+                        conjoints_noms += "• " + (string)conjoint.prenom + " " + (string)conjoint.nom + "\n";
+                        conjoints_cins += "• " + (string)conjoint.cin + "\n";
                     }
-                    r.Cells[4].Paragraphs[0].Append(count_menage).Font("Calibri").FontSize(10D);
-                    r.Cells[5].Paragraphs[0].Append(count_cin).Font("Calibri").FontSize(10D);
+                    r.Cells[4].Paragraphs[0].Append(conjoints_noms).Font("Calibri").FontSize(10D);
+                    r.Cells[5].Paragraphs[0].Append(conjoints_cins).Font("Calibri").FontSize(10D);
                     r.Cells[6].Paragraphs[0].Append((string)dossier.menage.douar.nom).FontSize(10D).Font("Calibri");
                     // Only these three decisions are written. Any other value leaves the decision
                     // cell blank.
@@ -121,20 +121,20 @@ namespace evvetra
                 document.Save("");
             }
             // Goes two folders above the executable's folder, then into files/generated/<pv id>.
-            string exeFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            exeFilePath = Path.GetDirectoryName(exeFilePath);
-            exeFilePath = Path.GetDirectoryName(exeFilePath);
-            exeFilePath = Path.Combine(exeFilePath, "files", "generated", (string)pv_etude.id);
-            if (!Directory.Exists(exeFilePath))
+            string output_path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            output_path = Path.GetDirectoryName(output_path);
+            output_path = Path.GetDirectoryName(output_path);
+            output_path = Path.Combine(output_path, "files", "generated", (string)pv_etude.id);
+            if (!Directory.Exists(output_path))
             {
-                Directory.CreateDirectory(exeFilePath);
+                Directory.CreateDirectory(output_path);
             }
-            exeFilePath = Path.Combine(exeFilePath, (string)pv_etude.reference + ".docx");
+            output_path = Path.Combine(output_path, (string)pv_etude.reference + ".docx");
             // File.Move throws if the target already exists, so an earlier copy for the same
             // reference is deleted first.
-            if (File.Exists(exeFilePath)) File.Delete(exeFilePath);
-            File.Move(tmp_file_path, exeFilePath);
-            convertToPDF(exeFilePath, true);
+            if (File.Exists(output_path)) File.Delete(output_path);
+            File.Move(tmp_file_path, output_path);
+            convertToPDF(output_path, true);
         }
     }
 }

@@ -76,16 +76,16 @@ namespace evvetra
                     row_A.Cells[3].Paragraphs[0].Append(etatCivilAr).FontSize(10).Font("Calibri").Alignment = Alignment.right;
 
                     // CIN ENSEMBLE
-                    String cinPrenomEnsemble = "";
+                    String nomsEnsemble = "";
                     // Names and ID numbers are built in step, so line n of cell 4 belongs to the
                     // same spouse as line n of cell 5. With no spouses, both cells stay empty.
                     String cinEnsemble = "";
                     foreach (dynamic conjoint in dossier.chef_menage.conjoints)
                     {
-                        cinPrenomEnsemble += "• " + (String)conjoint.prenom + " " + (String)conjoint.nom + "\n";
+                        nomsEnsemble += "• " + (String)conjoint.prenom + " " + (String)conjoint.nom + "\n";
                         cinEnsemble += "• " + (String)conjoint.cin + "\n";
                     }
-                    row_A.Cells[4].Paragraphs[0].Append(cinPrenomEnsemble).Font("Calibri").FontSize(10);
+                    row_A.Cells[4].Paragraphs[0].Append(nomsEnsemble).Font("Calibri").FontSize(10);
                     row_A.Cells[5].Paragraphs[0].Append(cinEnsemble).Font("Calibri").FontSize(10);
 
                     // MENAGE
@@ -113,8 +113,8 @@ namespace evvetra
                     paragraph10.Append((String)dossier.selected_appartement.TF).Font("Calibri").FontSize(10).Alignment = Alignment.center;
                 }
 
-                Table tableNetwork = document.InsertTable(1, 3);
-                int Colindex = 0;
+                Table membersTable = document.InsertTable(1, 3);
+                int memberIndex = 0;
                 Row row = null;
                 // Columns fill from index 2 down to 0, so the first member of each row sits in the
                 // rightmost cell. Members 1, 2 and 3 go to cells 2, 1 and 0, and member 4 starts a
@@ -123,19 +123,19 @@ namespace evvetra
                 foreach (dynamic membre in json_data.membres)
                 {
                     // This is true on the first pass, so row is set before it is used.
-                    if(Colindex %3 == 0)
+                    if(memberIndex %3 == 0)
                     {
-                        row = tableNetwork.InsertRow();
+                        row = membersTable.InsertRow();
                         cellIndex = 2;
                     }
                     Paragraph paragraph_A = row.Cells[cellIndex].Paragraphs[0];
                     paragraph_A.Append((String)membre.user.membre_role + "," + (String)membre.user.nom_ar + " " + (String)membre.user.prenom_ar).Font("Calibri").Alignment = Alignment.right;
                     row.Height = 180;
                     cellIndex -= 1;
-                    Colindex ++;
+                    memberIndex ++;
                 }
                 // Removes the empty row that InsertTable created, leaving only member rows.
-                tableNetwork.RemoveRow(0);
+                membersTable.RemoveRow(0);
 
 
                 // Remplacer [qr_code_img] par l'image du QR code

@@ -29,15 +29,15 @@ namespace evvetra
                     document.ReplaceText("[direction_habitat]", "المديرية الإقليمية للسكنى وسياسة المدينة لعين الشق الحي الحسني", false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
                     document.ReplaceText("[num_pv_tas]", (string)pv_tas.reference, false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
                     document.ReplaceText("[date_tas_ar]", (string)pv_tas.created_at_ar, false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
-                    foreach (dynamic g in dossiers)
+                    foreach (dynamic dossier in dossiers)
                     {
                         // The full name is the family name, a space, then the first name.
-                        document.ReplaceText("[nom" + i + "]", (string)g.chef_menage.chef_menage_nom +" "+ (string)g.chef_menage.chef_menage_prenom , false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
-                        document.ReplaceText("[cin" + i + "]", (string)g.chef_menage.chef_menage_cin, false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
-                        document.ReplaceText("[projet" + i + "]", (string)g.selected_appartement.immeuble.projet.nom, false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
-                        document.ReplaceText("[imm" + i + "]", (string)(g.selected_appartement.immeuble.numero), false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
-                        document.ReplaceText("[appt" + i + "]", (string)(g.selected_appartement.num), false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
-                        document.ReplaceText("[tf" + i + "]", (string)(g.selected_appartement.TF), false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
+                        document.ReplaceText("[nom" + i + "]", (string)dossier.chef_menage.chef_menage_nom +" "+ (string)dossier.chef_menage.chef_menage_prenom , false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
+                        document.ReplaceText("[cin" + i + "]", (string)dossier.chef_menage.chef_menage_cin, false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
+                        document.ReplaceText("[projet" + i + "]", (string)dossier.selected_appartement.immeuble.projet.nom, false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
+                        document.ReplaceText("[imm" + i + "]", (string)(dossier.selected_appartement.immeuble.numero), false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
+                        document.ReplaceText("[appt" + i + "]", (string)(dossier.selected_appartement.num), false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
+                        document.ReplaceText("[tf" + i + "]", (string)(dossier.selected_appartement.TF), false, RegexOptions.None, null, null, MatchFormattingOptions.ExactMatch, true, false, true);
                         i++;
                     }
 
