@@ -12,8 +12,6 @@ namespace evvetra
     {
         private static void generate_PV_TAS_BONS()
         {
-            string final_name = temp.GetTempFileName() + ".docx";
-
             //get and format data
             Console.WriteLine("API : get_pv_tas...");
             dynamic api_result = API.get_pv_tas(global.pv_tas_id);
