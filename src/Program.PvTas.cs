@@ -21,8 +21,7 @@ namespace evvetra
             File.WriteAllBytes(temppath, evvetra.Properties.Resources.PV_TAS);
 
             Console.WriteLine("API : get_pv_tas...");
-            // The @ prefix is needed because global is a C# keyword.
-            dynamic json_data = API.get_pv_tas(@global.pv_tas_id);
+            dynamic json_data = API.get_pv_tas(global.pv_tas_id);
             Console.WriteLine("API : get_pv_tas : done ");
 
             using (DocX document = DocX.Load(temppath))
@@ -49,12 +48,10 @@ namespace evvetra
                     row_A.Cells[0].Paragraphs[0].Append(index.ToString()).FontSize(10).Font("Calibri");
 
                     // NOM ET PRENOM
-                    Paragraph paragraph1 = row_A.Cells[1].Paragraphs[0];
-                    paragraph1.Append((String)dossier.chef_menage.chef_menage_prenom + " " + (String)dossier.chef_menage.chef_menage_nom).FontSize(10).Font("Calibri");
+                    row_A.Cells[1].Paragraphs[0].Append((String)dossier.chef_menage.chef_menage_prenom + " " + (String)dossier.chef_menage.chef_menage_nom).FontSize(10).Font("Calibri");
 
                     // CIN
-                    Paragraph paragraph2 = row_A.Cells[2].Paragraphs[0];
-                    paragraph2.Append((String)dossier.chef_menage.chef_menage_cin).FontSize(10).Font("Calibri");
+                    row_A.Cells[2].Paragraphs[0].Append((String)dossier.chef_menage.chef_menage_cin).FontSize(10).Font("Calibri");
 
                     // ETAT CIVIL
                     String etatCivil = (String)dossier.chef_menage.situation ?? ""; // Récupère le texte original
@@ -89,28 +86,22 @@ namespace evvetra
                     row_A.Cells[5].Paragraphs[0].Append(cinEnsemble).Font("Calibri").FontSize(10);
 
                     // MENAGE
-                    Paragraph paragraph4 = row_A.Cells[6].Paragraphs[0];
-                    paragraph4.Append((String)dossier.menage.douar.nom).FontSize(10).Font("Calibri");
+                    row_A.Cells[6].Paragraphs[0].Append((String)dossier.menage.douar.nom).FontSize(10).Font("Calibri");
 
                     // PROJET
-                    Paragraph paragraph5 = row_A.Cells[7].Paragraphs[0];
-                    paragraph5.Append((String)dossier.selected_appartement.immeuble.projet.nom).Font("Calibri").FontSize(10).Alignment = Alignment.center;
+                    row_A.Cells[7].Paragraphs[0].Append((String)dossier.selected_appartement.immeuble.projet.nom).Font("Calibri").FontSize(10).Alignment = Alignment.center;
 
                     // IMMEUBLE
-                    Paragraph paragraph6 = row_A.Cells[8].Paragraphs[0];
-                    paragraph6.Append((String)dossier.selected_appartement.immeuble.numero).Font("Calibri").FontSize(10).Alignment = Alignment.center;
+                    row_A.Cells[8].Paragraphs[0].Append((String)dossier.selected_appartement.immeuble.numero).Font("Calibri").FontSize(10).Alignment = Alignment.center;
 
                     // APPARTEMENT
-                    Paragraph paragraph7 = row_A.Cells[9].Paragraphs[0];
-                    paragraph7.Append(ConvertirNiveauAr((int)dossier.selected_appartement.niveau)).Font("Calibri").FontSize(10).Alignment = Alignment.center;
+                    row_A.Cells[9].Paragraphs[0].Append(ConvertirNiveauAr((int)dossier.selected_appartement.niveau)).Font("Calibri").FontSize(10).Alignment = Alignment.center;
 
                     // NUMERO
-                    Paragraph paragraph9 = row_A.Cells[10].Paragraphs[0];
-                    paragraph9.Append((String)dossier.selected_appartement.num).Font("Calibri").FontSize(10).Alignment = Alignment.center;
+                    row_A.Cells[10].Paragraphs[0].Append((String)dossier.selected_appartement.num).Font("Calibri").FontSize(10).Alignment = Alignment.center;
 
                     // TF
-                    Paragraph paragraph10 = row_A.Cells[11].Paragraphs[0];
-                    paragraph10.Append((String)dossier.selected_appartement.TF).Font("Calibri").FontSize(10).Alignment = Alignment.center;
+                    row_A.Cells[11].Paragraphs[0].Append((String)dossier.selected_appartement.TF).Font("Calibri").FontSize(10).Alignment = Alignment.center;
                 }
 
                 Table membersTable = document.InsertTable(1, 3);
@@ -128,8 +119,7 @@ namespace evvetra
                         row = membersTable.InsertRow();
                         cellIndex = 2;
                     }
-                    Paragraph paragraph_A = row.Cells[cellIndex].Paragraphs[0];
-                    paragraph_A.Append((String)membre.user.membre_role + "," + (String)membre.user.nom_ar + " " + (String)membre.user.prenom_ar).Font("Calibri").Alignment = Alignment.right;
+                    row.Cells[cellIndex].Paragraphs[0].Append((String)membre.user.membre_role + "," + (String)membre.user.nom_ar + " " + (String)membre.user.prenom_ar).Font("Calibri").Alignment = Alignment.right;
                     row.Height = 180;
                     cellIndex -= 1;
                     memberIndex ++;
@@ -150,7 +140,7 @@ namespace evvetra
                         {
                             // Télécharger l'image
                             using WebClient client = new WebClient();
-                            client.DownloadFile((global.qr_code_url ?? "https://qrcode.example") + "/qr_code/generate_img?id="+@global.qr_code_id, qrCodePath);
+                            client.DownloadFile((global.qr_code_url ?? "https://qrcode.example") + "/qr_code/generate_img?id="+global.qr_code_id, qrCodePath);
 
                             // Ajouter l'image
                             Xceed.Document.NET.Image image = document.AddImage(qrCodePath);

@@ -86,7 +86,7 @@ namespace evvetra
             string fichier_temp = temp.GetTempFileName() + ".docx";
 
             Console.WriteLine("API : get_pv_tas...");
-            dynamic response = API.get_pv_tas(@global.pv_tas_id);
+            dynamic response = API.get_pv_tas(global.pv_tas_id);
             Console.WriteLine("API : get_pv_tas : done ");
 
             using (DocX doc = DocX.Create(fichier_temp))
@@ -146,7 +146,7 @@ namespace evvetra
 
 
             // The output folder is named after the record id, so each record keeps its own files.
-            fichier = Path.Combine(fichier, "files", "generated", @global.pv_tas_id);
+            fichier = Path.Combine(fichier, "files", "generated", global.pv_tas_id);
 
             if (!Directory.Exists(fichier))
             {
